@@ -1,0 +1,19 @@
+using System;
+using System.Security.Cryptography;
+using System.Xml.XPath;
+using System.Xml.Xsl;
+
+namespace SipModificationChecker
+{
+    static public class EnvHelper
+    {
+        /// <summary>
+        /// The fixed format stays the same on every machine regardless of the local culture
+        /// settings.
+        /// </summary>
+        static public string GetDateTime()
+        {
+            return DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+        }
+    }
+}
