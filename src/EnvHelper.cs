@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Security.Cryptography;
 using System.Xml.XPath;
 using System.Xml.Xsl;
@@ -13,7 +14,7 @@ namespace SipModificationChecker
         /// </summary>
         static public string GetDateTime()
         {
-            return DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            return DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
         }
     }
 }

@@ -36,13 +36,12 @@ namespace SipModificationChecker
         }
 
         /// <summary>
-        /// This is a plain text replace, not a prefix strip: with base "C:\P", "C:\P\a\x.c" becomes
-        /// ".\a\x.c", but every other occurrence of the base string is replaced as well, and the
-        /// match is case-sensitive.
+        /// Only a leading base path is replaced: with base "C:\P", "C:\P\a\x.c" becomes ".\a\x.c";
+        /// the match is case-sensitive, and a file outside the base keeps its full path.
         /// </summary>
         public string GetRelativePath(string basePath)
         {
-            return file.Replace(basePath,".");
+            return file.StartsWith(basePath, StringComparison.Ordinal) ? "." + file.Substring(basePath.Length) : file;
         }
         public bool CompareWithHash(string sollHash)
         {

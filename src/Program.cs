@@ -86,17 +86,17 @@ namespace SipModificationChecker
                     switch (mode)
                     {
                         case CheckMode.BSW_DOC:
-                            creator.sourcePaths.Add(filepaths[0] + "\\BSW");
-                            creator.sourcePaths.Add(filepaths[0] + "\\BSWMD");
-                            creator.sourcePaths.Add(filepaths[0] + "\\Doc");
-                            creator.sourcePaths.Add(filepaths[0] + "\\Generators\\MSSV");
+                            creator.sourcePaths.Add(Path.Combine(filepaths[0], "BSW"));
+                            creator.sourcePaths.Add(Path.Combine(filepaths[0], "BSWMD"));
+                            creator.sourcePaths.Add(Path.Combine(filepaths[0], "Doc"));
+                            creator.sourcePaths.Add(Path.Combine(filepaths[0], "Generators", "MSSV"));
                             break;
                         case CheckMode.BSW_DOC_MCAL:
-                            creator.sourcePaths.Add(filepaths[0] + "\\BSW");
-                            creator.sourcePaths.Add(filepaths[0] + "\\BSWMD");
-                            creator.sourcePaths.Add(filepaths[0] + "\\Doc");
-                            creator.sourcePaths.Add(filepaths[0] + "\\Generators\\MSSV");
-                            creator.sourcePaths.Add(filepaths[0] + "\\ThirdParty");
+                            creator.sourcePaths.Add(Path.Combine(filepaths[0], "BSW"));
+                            creator.sourcePaths.Add(Path.Combine(filepaths[0], "BSWMD"));
+                            creator.sourcePaths.Add(Path.Combine(filepaths[0], "Doc"));
+                            creator.sourcePaths.Add(Path.Combine(filepaths[0], "Generators", "MSSV"));
+                            creator.sourcePaths.Add(Path.Combine(filepaths[0], "ThirdParty"));
                             break;
                         default:
                             creator.sourcePaths.Add(filepaths[0]);

@@ -39,7 +39,7 @@ namespace SipModificationChecker
             string safeOutputFile = htmlOutputFile;
             if (htmlOutputFile == "")
             {
-                safeOutputFile = System.IO.Path.GetDirectoryName(refFile) + @"\" +  System.IO.Path.GetFileNameWithoutExtension(refFile) + "_Result.html";
+                safeOutputFile = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(refFile), System.IO.Path.GetFileNameWithoutExtension(refFile) + "_Result.html");
             }
             Console.WriteLine("CheckRefFile");
             foreach (var checkPath in checkPaths)
@@ -217,14 +217,13 @@ namespace SipModificationChecker
             XmlTextReader xsltReader = new XmlTextReader(Assembly.GetExecutingAssembly().GetManifestResourceStream("SipModificationChecker.ModificationReport.xslt"));
             xslt.Load(xsltReader);
             XsltArgumentList Arguments = new XsltArgumentList();
-            // The stylesheet receives a fixed text here, not the current time.
-            Arguments.AddParam("currentDateTime", "", "myTest");
+            Arguments.AddParam("currentDateTime", "", EnvHelper.GetDateTime());
 
-            // The writer is never closed, so output may remain unflushed; an invalid output path
-            // throws.
+            // An invalid output path throws.
             XmlWriter xmlWriter = XmlWriter.Create(outFile);
 
             xslt.Transform(xElement.CreateReader(), Arguments, xmlWriter);
+            xmlWriter.Close();
         }
     }
 }

@@ -55,9 +55,11 @@ namespace SipModificationChecker
                     foreach (MyFile f in PathHelper.GetRelevantFiles(sourcePath))
                     {
                         string relPath = f.GetRelativePath(rootPath);
-                        // Relative paths contain the "\ThirdParty" and "\BSWMD\Mcal" segments only
-                        // because they keep their leading ".\"; matching is case-sensitive.
-                        if (ConsiderMCAL || (!ConsiderMCAL && !relPath.Contains(@"\ThirdParty") && !relPath.Contains(@"\BSWMD\Mcal") ) )
+                        // Relative paths contain the "\ThirdParty" and "\BSWMD\Mcal" segments (with the
+                        // platform's separator) only because they keep their leading ".\"; matching
+                        // is case-sensitive.
+                        char sep = Path.DirectorySeparatorChar;
+                        if (ConsiderMCAL || (!ConsiderMCAL && !relPath.Contains(sep + "ThirdParty") && !relPath.Contains(sep + "BSWMD" + sep + "Mcal") ) )
                         {
                             Console.WriteLine("  " + relPath);
                             // These files are listed on the console but get no entry, so they are
