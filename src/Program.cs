@@ -76,10 +76,15 @@ namespace SipModificationChecker
                     }
 
                 }
+                // Without a path, or without a reference file to create, only the syntax is shown.
+                if (filepaths.Count == 0 || (bCreate && refFile == ""))
+                {
+                    ShowSyntax();
+                    return;
+                }
                 if (bCreate)
                 {
-                    // Only the first path is used as root; with no path argument at all,
-                    // filepaths[0] throws.
+                    // Only the first path is used as root.
                     RefFileCreator creator = new RefFileCreator(filepaths[0]);
                     // The mode picks which subfolders below the root get scanned; All scans the
                     // whole root.

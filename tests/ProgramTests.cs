@@ -86,6 +86,11 @@ namespace SipModificationChecker.Tests
             Assert.Equal(0, exitCode);
             Assert.Contains("Syntax: SipModificationChecker", Run("--help", refFile));
             Assert.Equal(0, exitCode);
+            // A check with no path, or a Create with no reference file, shows the syntax too.
+            Assert.Contains("Syntax: SipModificationChecker", Run(refFile, "-o=" + Path.Combine(dir, "report.html")));
+            Assert.Equal(0, exitCode);
+            Assert.Contains("Syntax: SipModificationChecker", Run("Create", root));
+            Assert.Equal(0, exitCode);
             Assert.False(File.Exists(refFile));
         }
 
