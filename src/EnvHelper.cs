@@ -1,8 +1,5 @@
 using System;
 using System.Globalization;
-using System.Security.Cryptography;
-using System.Xml.XPath;
-using System.Xml.Xsl;
 
 namespace SipModificationChecker
 {

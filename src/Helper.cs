@@ -1,7 +1,4 @@
 using System.Xml.Linq;
-using System.Security.Cryptography;
-using System.Xml.XPath;
-using System.Xml.Xsl;
 
 namespace SipModificationChecker
 {

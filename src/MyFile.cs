@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Security.Cryptography;
-using System.Xml.XPath;
-using System.Xml.Xsl;
 
 namespace SipModificationChecker
 {

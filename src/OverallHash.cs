@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Security.Cryptography;
-using System.Xml.XPath;
-using System.Xml.Xsl;
 
 namespace SipModificationChecker
 {

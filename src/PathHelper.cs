@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using System.Security.Cryptography;
-using System.Xml.XPath;
-using System.Xml.Xsl;
 
 namespace SipModificationChecker
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
 using System.IO;
-using System.Security.Cryptography;
 using System.Reflection;
 using System.Xml.XPath;
 using System.Xml.Xsl;
