@@ -23,8 +23,8 @@ namespace SipModificationChecker
             // The text is hashed as UTF-16 code units, not UTF-8; changing the encoding changes
             // every overall hash.
             byte[] bytes = Encoding.Unicode.GetBytes(text);
-            SHA256 hashstring = new SHA256CryptoServiceProvider();
-            byte[] hash = hashstring.ComputeHash(bytes);
+            SHA256 sha256 = new SHA256CryptoServiceProvider();
+            byte[] hash = sha256.ComputeHash(bytes);
             string hashString = string.Empty;
             foreach (byte x in hash)
             {
